@@ -12,9 +12,11 @@ namespace NFSModInstaller
 		Dictionary<int, Mod> collection;
 
 		String name = "mods.dat";
+		String path;
 
 		public ModCollection(string path)
 		{
+			this.path = path;
 			if(File.Exists(path + "//" + name))
 			{
 				fs = new FileStream(path + "//" + name, FileMode.Open);
@@ -29,10 +31,13 @@ namespace NFSModInstaller
 					Console.WriteLine("Failed to deserialize. Reason: " + ex.Message);
 					throw;
 				}
+				finally
+				{
+					fs.Close();
+				}
 			}
 			else
 			{
-				fs = new FileStream(path + "//" + name, FileMode.Create);
 				collection = new Dictionary<int, Mod>();
 			}
 		}
@@ -42,7 +47,7 @@ namespace NFSModInstaller
 			BinaryFormatter bf = new BinaryFormatter();
 			try
 			{
-				fs.SetLength(0);
+				fs = new FileStream(path + "//" + name, FileMode.Create);
 				bf.Serialize(fs, collection);
 			}
 			catch(SerializationException ex)

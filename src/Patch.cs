@@ -33,6 +33,7 @@ namespace NFSModInstaller
 			
 		public void Install(string gameFolder)
 		{
+			backupPatch.Clear();
 			foreach (KeyValuePair<string, Dictionary<uint, byte[]>> pair in patch) 
 			{
 				System.IO.FileStream fs = new System.IO.FileStream(gameFolder + pair.Key, System.IO.FileMode.Open);
