@@ -18,6 +18,7 @@ namespace NFSModInstaller
 				try
 				{
 					System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+					bf.Binder = new PatchBinder();
 					patch = (Dictionary<string, Dictionary<uint, byte[]>>)bf.Deserialize(fs);
 				}
 				catch(System.Runtime.Serialization.SerializationException ex)
@@ -79,6 +80,22 @@ namespace NFSModInstaller
 		public System.Collections.IEnumerator GetEnumerator()
 		{
 			return patch.GetEnumerator();
+		}
+	}
+
+	// Lets patch.dat, which comes with the mod, hold only the types that a patch is made of.
+	class PatchBinder : System.Runtime.Serialization.SerializationBinder
+	{
+		static Type[] allowed = { typeof(Dictionary<string, Dictionary<uint, byte[]>>), typeof(Dictionary<uint, byte[]>),
+			typeof(KeyValuePair<string, Dictionary<uint, byte[]>>), typeof(KeyValuePair<uint, byte[]>),
+			EqualityComparer<string>.Default.GetType(), EqualityComparer<uint>.Default.GetType() };
+
+		public override Type BindToType(String assemblyName, String typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName);
+			if (Array.IndexOf(allowed, type) < 0)
+				throw new System.Runtime.Serialization.SerializationException("patch.dat may not hold " + typeName);
+			return type;
 		}
 	}
 }

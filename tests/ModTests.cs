@@ -92,6 +92,11 @@ namespace NFSModInstaller.Tests
 			Assert.Equal("jane@example.org", mod.Email);
 			Assert.Equal("", new Ini.IniFile("config.ini").IniReadValue("mod", "site"));
 			Assert.Equal("", new Ini.IniFile("missing.ini").IniReadValue("mod", "name"));
+
+			// patch.dat may hold only a patch: another type is refused as it is read, and the mod still opens.
+			using (FileStream fs = File.Create("patch.dat"))
+				new BinaryFormatter().Serialize(fs, new List<String>());
+			Answer(() => Assert.Equal("Blue 1.0", NewMod().Name));
 		}
 
 		[Fact]
