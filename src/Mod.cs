@@ -110,11 +110,9 @@ namespace NFSModInstaller
 
 		private void CopyFiles(string path)
 		{
-			System.Collections.Generic.IEnumerable<string> fileList = System.IO.Directory.EnumerateFiles("mod", "*", System.IO.SearchOption.AllDirectories);
-
-			foreach (string dir in fileList)
+			foreach (string modFile in System.IO.Directory.EnumerateFiles("mod", "*", System.IO.SearchOption.AllDirectories))
 			{
-				String gameFile = dir.Substring("mod".Length + 1);
+				String gameFile = modFile.Substring("mod".Length + 1);
 				String dest = path + "\\" + gameFile;
 
 				if(System.IO.File.Exists(dest))
